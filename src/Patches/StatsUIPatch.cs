@@ -301,7 +301,7 @@ namespace InspectTeamUpgrades.Patches
                 name = name.Substring(0, MaxNameLength - 2) + "..";
             // Player names are wrapped in noparse so rich-text tags in them are shown literally;
             // removing any closing noparse tag stops a name from ending the wrapper early.
-            return "<noparse>" + name.ToUpperInvariant().Replace("</noparse>", "") + "</noparse>";
+            return "<noparse>" + name.ToUpperInvariant().Replace("</NOPARSE>", "") + "</noparse>";
         }
     }
 }
