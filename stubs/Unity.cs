@@ -13,9 +13,10 @@ namespace UnityEngine
 
     public class GameObject
     {
-        public GameObject(string name) => this.name = name;
+        public GameObject(string name)
+        {
+        }
 
-        public string name { get; }
         public bool activeSelf { get; private set; }
 
         public void SetActive(bool value) => activeSelf = value;
