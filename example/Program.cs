@@ -78,5 +78,5 @@ void Print(string frame)
     string[] names = ui.Text.text.TrimEnd('\n').Split('\n');
     string[] numbers = ui.textNumbers.text.Split('\n');
     for (int i = 0; i < names.Length; i++)
-        Console.WriteLine($"    {names[i],-24} {(i < numbers.Length ? numbers[i] : "")}");
+        Console.WriteLine($"    {names[i],-24} {numbers[i]}");
 }
