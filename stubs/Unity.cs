@@ -17,9 +17,9 @@ namespace UnityEngine
         {
         }
 
-        public bool activeSelf { get; private set; }
-
-        public void SetActive(bool value) => activeSelf = value;
+        public void SetActive(bool value)
+        {
+        }
 
         /// <summary>Creates the component and calls its Awake, as the engine does.</summary>
         public T AddComponent<T>() where T : MonoBehaviour, new()
