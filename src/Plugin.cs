@@ -2,7 +2,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
-using InspectTeamUpgrades.Patches;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 
