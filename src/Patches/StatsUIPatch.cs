@@ -33,7 +33,7 @@ namespace InspectTeamUpgrades.Patches
             "EmptyPlayer",
         };
 
-        private static readonly List<Dictionary<string, int>?> TestUpgrades = new();
+        private static readonly List<Dictionary<string, int>> TestUpgrades = new();
 
         private struct Page
         {
@@ -154,9 +154,7 @@ namespace InspectTeamUpgrades.Patches
 
             var stats = new StringBuilder();
             var numbers = new StringBuilder();
-            var upgrades = page.FakeUpgrades != null
-                ? page.FakeUpgrades
-                : StatsManager.instance.FetchPlayerUpgrades(page.SteamId);
+            var upgrades = page.FakeUpgrades ?? StatsManager.instance.FetchPlayerUpgrades(page.SteamId);
             // Zero-level entries are dropped and the rest sorted by display name, keeping the name
             // and number columns on matching lines.
             foreach (var upgrade in upgrades
@@ -226,7 +224,7 @@ namespace InspectTeamUpgrades.Patches
             if (string.IsNullOrEmpty(localSteamId))
                 return;
 
-            Pages.Add(new Page { SteamId = localSteamId!, Title = _originalHeader! });
+            Pages.Add(new Page { SteamId = localSteamId, Title = _originalHeader! });
 
             var players = SemiFunc.PlayerGetList();
             if (players != null)
@@ -271,7 +269,7 @@ namespace InspectTeamUpgrades.Patches
             }
         }
 
-        private static Dictionary<string, int>? MakeTestUpgrades(int pageIndex)
+        private static Dictionary<string, int> MakeTestUpgrades(int pageIndex)
         {
             var result = new Dictionary<string, int>();
             // Every third page (index % 3 == 2) is left empty to exercise the placeholder row.
